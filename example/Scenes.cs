@@ -24,7 +24,7 @@ public static class Scenes
 		Screen.SetResolution(ScreenWidth, ScreenHeight, false);
 		Engine.AddScene("MainMenu", MainMenu);
 		Engine.AddScene("Preloader", Preloader);
-		Engine.AddScene("Main", Main);
+		Engine.AddScene("Main", GameScene);
 		Resources.Register("MultiplayerObject", Engine.Prefab("MultiplayerObject", "MultiplayerController", go =>
 		{
 			go.AddComponent<PhotonView>();
@@ -96,7 +96,7 @@ public static class Scenes
 		Wire(Make("Preloader").AddComponent<PreloaderScript>());
 	}
 
-	static void Main()
+	static void GameScene()
 	{
 		MakeCamera();
 		var canvas = Make("Canvas");

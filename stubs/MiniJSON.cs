@@ -82,7 +82,7 @@ public class MiniJSON
 				}
 				return list;
 			case JsonValueKind.String: return element.GetString();
-			case JsonValueKind.Number: return element.TryGetInt32(out var i) ? i : element.GetDouble();
+			case JsonValueKind.Number: return element.TryGetInt32(out var i) ? (object)i : element.GetDouble();
 			case JsonValueKind.True: return true;
 			case JsonValueKind.False: return false;
 			default: return null;
