@@ -1672,7 +1672,7 @@ public class BoardScript : Photon.MonoBehaviour {
 			}
 
             PieceScript pieceScript = players[localPlayerIndex].Pieces()[i];
-            pieceScript.SavedType = pieceScript.Type;
+            pieceScript.SavedType = typeIndex;
 			suggested_types[typeIndex]--;
 		}
 	}
