@@ -1722,7 +1722,7 @@ public class BoardScript : Photon.MonoBehaviour {
 		if (undo) {
 			selectPiecePopupSctipt.UndoPiece(selectedPieceScript);
 			Pieces[(int)selectedPieceScript.position.x][(int)selectedPieceScript.position.y] = null;
-			players[PlayerScript.PLAYER_1].RemovePiece(selectedPieceScript);
+			players[localPlayerIndex].RemovePiece(selectedPieceScript);
 			selectedPieceScript = null;
 			targetPieceScript = null;
 			ShowCellsForPlacing();
