@@ -526,6 +526,7 @@ public class BoardScript : Photon.MonoBehaviour {
         
         FieldData fieldData = GameDataScript.Instance().GetSavedGameData();
         _numberOfMoves = fieldData.movesMade;
+        _onMoveAnimationEnd = NextMoveTimeout;
 
         var icons = fieldData.icons.ToArray();
 
