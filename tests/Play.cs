@@ -113,7 +113,7 @@ public sealed class Play
 	public string Continue(string level)
 	{
 		Start();
-		return Do("MainMenu.Start" + level + "Game\nMainMenu.ContinueSavedGame\nwait 0.5");
+		return Do("MainMenu.GoToSinglePlayerMenu\nMainMenu.Start" + level + "Game\nMainMenu.ContinueSavedGame\nwait 0.5");
 	}
 
 	/// <summary>Runs the program itself, with typed input and this test's data folder; gives what it printed.</summary>

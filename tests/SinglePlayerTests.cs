@@ -9,7 +9,7 @@ public class SinglePlayerTests
 	static Play Game(string level = "Easy")
 	{
 		var play = new Play().Start();
-		play.Do("MainMenu.Start" + level + "Game\nwait 0.5");
+		play.Do("MainMenu.GoToSinglePlayerMenu\nMainMenu.Start" + level + "Game\nwait 0.5");
 		return play;
 	}
 
