@@ -1003,6 +1003,7 @@ public class BoardScript : Photon.MonoBehaviour {
     {
         if (Config.IS_MULTIPLAYER) {
         	gameState = STATE_PLAYER_MOVE;
+        	Config.INTERACTION_IS_FORBIDDEN = false;
 
 			CheckForWin();
 
