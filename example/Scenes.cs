@@ -108,7 +108,7 @@ public static class Scenes
 		ui.messageBox = Make("messageBox", canvas);
 		Wire(ui.messageBox.AddComponent<MessageBoxScript>());
 		ui.messageBox.SetActive(false);
-		Wire(ui, "pauseMenu", "gameEndedMenu", "placeItemsMessage");
+		Wire(ui, "pauseMenu", "gameEndedMenu", "placeItemsMessage", "gameLostBackground", "gameWonBackground", "gameDrawBackground");
 
 		var challenge = Make("challengePopup", canvas);
 		var animator = challenge.AddComponent<Animator>();
