@@ -150,7 +150,6 @@ public static class Scenes
 			Make("sign", go).AddComponent<SpriteRenderer>();
 			go.AddComponent<PieceScript>();
 		});
-		board.signPrefab = board.piecePrefab;
 		board.challengePopup = challenge;
 		board.selectPiecePopup = select.gameObject;
 		board.alterPiecePopup = alter.gameObject;

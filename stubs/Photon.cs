@@ -25,7 +25,7 @@ namespace Photon
 [AttributeUsage(AttributeTargets.Method)]
 public class RPC : Attribute { }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, Others }
 
 public class PhotonStream { }
 
@@ -37,12 +37,8 @@ public class PhotonView : Behaviour
 
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
-		bool here = target == PhotonTargets.MasterClient ? PhotonNetwork.isMasterClient : target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered;
-		if (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient)
-		{
-			PhotonNetwork.Send(new Hashtable { { "op", "rpc" }, { "id", viewID }, { "method", methodName }, { "args", parameters } });
-		}
-		if (here)
+		PhotonNetwork.Send(new Hashtable { { "op", "rpc" }, { "id", viewID }, { "method", methodName }, { "args", parameters } });
+		if (target == PhotonTargets.All)
 		{
 			Execute(methodName, parameters);
 		}

@@ -218,8 +218,7 @@ public class SinglePlayerTests
 	[Theory]
 	[InlineData("1,1,1,3,5", -1, 6, false)]
 	[InlineData("1,-1,1,3,5", -1, -1, true)]
-	[InlineData("0,-1,1,2,6;1,-1,1,4,7", 2, 5, false)]
-	public void TheMasterRetreatsARevealedPieceElseAdvancesItsFirstPiece(string computer, int x, int y, bool challenge)
+	public void TheMasterRetreatsARevealedPieceButAdvancesAnUnrevealedOneIntoAChallenge(string computer, int x, int y, bool challenge)
 	{
 		var play = new Play();
 		Play.SavedGame("master", 0, Pieces("0,0,0,3,4;1,1,0,0,2;2,2,0,1,2;" + computer + ";2,-1,1,6,6"));
@@ -302,5 +301,25 @@ public class SinglePlayerTests
 		var folder = Assert.Single(System.IO.Directory.GetDirectories(Application.dataPath, "Screenshots*"));
 		Assert.Equal(16, System.IO.Directory.GetFiles(folder, "*.png").Length);
 		Assert.Contains(System.IO.Directory.GetFiles(folder), f => f.Contains("NEXUS_7_RESOLUTION_portrait"));
+	}
+
+	[Theory]
+	[InlineData("Easy", false)]
+	[InlineData("Expert", false)]
+	[InlineData("Master", true)]
+	public void OnlyTheMasterAlwaysMakesTheSameChoice(string level, bool always)
+	{
+		var choices = Enumerable.Range(0, 20).Select(run =>
+		{
+			var play = new Play();
+			UnityEngine.Random.InitState(run);
+			Play.SavedGame(level.ToLower(), 0, Pieces("0,0,0,3,4;1,1,0,0,2;2,2,0,1,2;0,-1,1,2,6;1,-1,1,4,7;2,-1,1,6,6"));
+			play.Continue(level);
+			var before = Play.Player(1).Pieces().Select(p => p.position).ToList();
+			play.Do(Play.Click(0, 2) + "\n" + Play.Click(0, 3));
+			Assert.True(play.PlayersTurn());
+			return string.Join(";", Play.Player(1).Pieces().Select(p => p.position).Except(before));
+		}).ToList();
+		Assert.Equal(always, choices.All(c => c == "(2, 5)"));
 	}
 }
