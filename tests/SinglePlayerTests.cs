@@ -216,9 +216,9 @@ public class SinglePlayerTests
 	}
 
 	[Theory]
-	[InlineData("1,1,1,3,5", -1, 6, false)]
-	[InlineData("1,-1,1,3,5", -1, -1, true)]
-	public void TheMasterRetreatsARevealedPieceButAdvancesAnUnrevealedOneIntoAChallenge(string computer, int x, int y, bool challenge)
+	[InlineData("1,1,1,3,5", false)]
+	[InlineData("1,-1,1,3,5", true)]
+	public void TheMasterRetreatsARevealedPieceButAdvancesAnUnrevealedOneIntoAChallenge(string computer, bool challenge)
 	{
 		var play = new Play();
 		Play.SavedGame("master", 0, Pieces("0,0,0,3,4;1,1,0,0,2;2,2,0,1,2;" + computer + ";2,-1,1,6,6"));
@@ -228,7 +228,7 @@ public class SinglePlayerTests
 		play.Do(Play.Click(0, 2) + "\n" + Play.Click(0, 3));
 		Assert.True(play.Until(() => mover.position != start || mover._isFliped));
 		Assert.Equal(challenge, mover._isFliped);
-		Assert.True(challenge || y == (int)mover.position.y && (x < 0 || x == (int)mover.position.x));
+		Assert.True(challenge || mover.position.y == 6);
 	}
 
 	[Fact]
