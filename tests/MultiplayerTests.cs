@@ -81,7 +81,7 @@ public class MultiplayerTests
 			Assert.Contains("text messageText: Waiting for opponent to finish...", seen);
 
 			a.Type(Play.Click(5, 2) + "\n" + Play.Click(5, 3));
-			b.Stall(9);
+			b.Stall(12);
 			a.WaitFor("REQUEST RESENDED");
 			b.WaitFor("player:0 position: 5:2 MoveTo");
 			b.WaitFor("DATA RECEIVED");
