@@ -14,12 +14,13 @@ using Xunit;
 public sealed class Instance : IDisposable
 {
 	readonly Process process;
-	public readonly string Data = Directory.CreateTempSubdirectory("game").FullName;
+	public readonly string Data;
 	readonly StringBuilder screen = new StringBuilder();
 	int read;
 
-	public Instance(int port)
+	public Instance(int port, string data = null)
 	{
+		Data = data ?? Directory.CreateTempSubdirectory("game").FullName;
 		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
 		{
 			RedirectStandardInput = true,
@@ -71,6 +72,15 @@ public sealed class Instance : IDisposable
 			Assert.Fail("not printed: " + text + "\n--- after:\n" + screen.ToString().Substring(read));
 		}
 		return null;
+	}
+
+	/// <summary>Ends the input and waits for the program to end; gives all it printed.</summary>
+	public string Finish()
+	{
+		process.StandardInput.Close();
+		Assert.True(process.WaitForExit(120000));
+		process.WaitForExit();
+		return Screen;
 	}
 
 	public string Screen { get { lock (screen) return screen.ToString(); } }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -116,21 +115,11 @@ public sealed class Play
 		return Do("MainMenu.GoToSinglePlayerMenu\nMainMenu.Start" + level + "Game\nMainMenu.ContinueSavedGame\nwait 0.5");
 	}
 
-	/// <summary>Runs the program itself, with typed input and this test's data folder; gives what it printed.</summary>
-	public static string Program(string data, string input, int port = 0)
+	/// <summary>Runs the program itself, with typed input and this test's data folder, to its end; gives what it printed.</summary>
+	public static string Program(string data, string input)
 	{
-		var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
-		{
-			RedirectStandardInput = true,
-			RedirectStandardOutput = true,
-		};
-		start.Environment["GAME_DATA_PATH"] = data;
-		start.Environment["PHOTON_PORT"] = port.ToString();
-		var process = Process.Start(start);
-		var output = process.StandardOutput.ReadToEndAsync();
-		process.StandardInput.Write(input);
-		process.StandardInput.Close();
-		Assert.True(process.WaitForExit(120000));
-		return output.Result;
+		using var program = new Instance(Instance.FreePort(), data);
+		program.Type(input);
+		return program.Finish();
 	}
 }
