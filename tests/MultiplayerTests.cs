@@ -109,6 +109,7 @@ public class MultiplayerTests
 			{
 				instance.WaitFor("Draw!");
 				instance.WaitFor("show gameDrawBackground");
+				instance.WaitFor("plays popupWinSound");
 				var prefs = (Hashtable)MiniJSON.jsonDecode(File.ReadAllText(Path.Combine(instance.Data, "prefs.json")));
 				Assert.Equal(1, prefs["draw_multiplayer_games"]);
 				Assert.False(prefs.ContainsKey("draw_local_games"));
