@@ -164,10 +164,7 @@ public static class PhotonNetwork
 
 	internal static void Send(Hashtable message)
 	{
-		lock (inbox)
-		{
-			peer?.WriteLine(MiniJSON.jsonEncode(message));
-		}
+		peer?.WriteLine(MiniJSON.jsonEncode(message));
 	}
 
 	static void Callback(string name)
