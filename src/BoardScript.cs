@@ -1170,6 +1170,7 @@ public class BoardScript : Photon.MonoBehaviour {
                 gameEnded = true;
 				uiController.ShowGameWonMessageAndStatUpdate(_numberOfMoves, opponent.PiecesCount());
 			}
+			return true;
 
 		} else if (opponent.PiecesCount() == 0) {
 			if (playerToMove == localPlayerIndex) {
@@ -1182,6 +1183,7 @@ public class BoardScript : Photon.MonoBehaviour {
                 gameEnded = true;
 				uiController.ShowGameLostMessageAndStatUpdate(_numberOfMoves);
 			}
+			return true;
 		}
 
 		bool opponentCanStillWin;

@@ -203,8 +203,9 @@ public class SinglePlayerTests
 		var m = move.Split(' ').Select(int.Parse).ToArray();
 		var seen = play.Do(Play.Click(m[0], m[1]) + "\n" + Play.Click(m[2], m[3]));
 		Assert.True(play.Until(() => play.Ended && Play.Shown("gameEndedMenu")));
-		seen += play.Do("wait 0");
+		seen += play.Do("wait 12");
 
+		Assert.DoesNotContain("error:", seen.Substring(seen.IndexOf("show gameEndedMenu")));
 		Assert.True(Play.Shown(background));
 		Assert.Contains("plays " + sound, seen);
 		Assert.Contains("text stepsMade: 7", seen);
