@@ -41,6 +41,7 @@ public class GameViewController : MonoBehaviour
         texture.Apply();
         GUI.skin.box.normal.background = texture;
         GUI.Box(position, GUIContent.none);
+        Destroy(texture);
     }
 
     void OnGUI()
@@ -180,7 +181,7 @@ public class GameViewController : MonoBehaviour
             while (true)
             {
                 Vector2 vec = RESOLUTION_BY_NAME[deviceModelName];
-                if ((Screen.width == vec.x || Screen.height == vec.y) && !makePortrait || makePortrait && (Screen.width == vec.y || Screen.height == vec.x))
+                if ((Screen.width == vec.x && Screen.height == vec.y) && !makePortrait || makePortrait && (Screen.width == vec.y && Screen.height == vec.x))
                 {
                     TakeScreenshot(path + "/" + additionalName);
                     break;
@@ -212,7 +213,7 @@ public class GameViewController : MonoBehaviour
             while (true)
             {
                 Vector2 vec = RESOLUTION_BY_NAME[deviceModelName];
-                if ((Screen.width == vec.x || Screen.height == vec.y) && !makePortrait || makePortrait && (Screen.width == vec.y || Screen.height == vec.x))
+                if ((Screen.width == vec.x && Screen.height == vec.y) && !makePortrait || makePortrait && (Screen.width == vec.y && Screen.height == vec.x))
                 {
                     TakeScreenshot(path + "/" + additionalName);
                     break;
