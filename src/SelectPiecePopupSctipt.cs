@@ -84,6 +84,7 @@ public class SelectPiecePopupSctipt : MonoBehaviour {
 
 		rockLeftTop.text = "5";
 		paperLeftTop.text = "5";
+		scissorsLeftTop.text = "5";
 
 	}
 	
@@ -132,6 +133,9 @@ public class SelectPiecePopupSctipt : MonoBehaviour {
 	public void UndoPiece(PieceScript piece) {
 		typesLeft[piece.Type]++;
 		textFieldsByType[piece.Type].text = typesLeft[piece.Type].ToString();
+		rockLeftTop.text = typesLeft[PieceScript.TYPE_ROCK].ToString();
+		paperLeftTop.text = typesLeft[PieceScript.TYPE_PAPER].ToString();
+		scissorsLeftTop.text = typesLeft[PieceScript.TYPE_SCISSORS].ToString();
 	}
 
 	public void SetAppearance(int layout) {
