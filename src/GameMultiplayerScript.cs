@@ -9,7 +9,7 @@ public class GameMultiplayerScript : Photon.MonoBehaviour {
 	private const float REQUEST_RESEND_TIME = 8f;
 
 	private float requestSendingTimer;
-	private bool requestResponceReceived;
+	private bool requestResponceReceived = true;
 
 	private string lastMethodName;
 	private string lastMethodData;
