@@ -1451,9 +1451,9 @@ public class BoardScript : Photon.MonoBehaviour {
 			if (probability <= probabilitySucceed) {
 				Debug.LogError("EASY TYPE MOVE MADE. value =" + probability);
 				//EASY
-				moveNum = UnityEngine.Random.Range(0, pieces.Count - 1);
+				moveNum = UnityEngine.Random.Range(0, pieces.Count);
 				selectedPieceScript = (PieceScript)pieces [moveNum];
-				posToMove = movesList [moveNum] [UnityEngine.Random.Range (0, movesList [moveNum].Count - 1)];
+				posToMove = movesList [moveNum] [UnityEngine.Random.Range (0, movesList [moveNum].Count)];
 				enemyAttacked = true;
 			}
 		}
@@ -1462,9 +1462,9 @@ public class BoardScript : Photon.MonoBehaviour {
 			numberOfMovesWithSamePiece++;
 			if (numberOfMovesWithSamePiece >= 4) {
 				if (attackAttempt > 1) {
-					moveNum = UnityEngine.Random.Range(0, pieces.Count - 1);
+					moveNum = UnityEngine.Random.Range(0, pieces.Count);
 					selectedPieceScript = (PieceScript)pieces [moveNum];
-					posToMove = movesList [moveNum] [UnityEngine.Random.Range (0, movesList [moveNum].Count - 1)];
+					posToMove = movesList [moveNum] [UnityEngine.Random.Range (0, movesList [moveNum].Count)];
 					enemyAttacked = true;
 					numberOfMovesWithSamePiece = 1;
 					lastAIPieceMoved = selectedPieceScript;
