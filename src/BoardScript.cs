@@ -116,31 +116,31 @@ public class BoardScript : Photon.MonoBehaviour {
 
 	//INITIALIZATION FUNCTIONS------------------------------------------------
 	void SetupColorScheme() {
-		if (Config.COLOR_SCHEME == 0) {
+		if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_REDBLUE) {
 			cellColor1 = Color.red;
 			cellColor2 = Color.blue;
 
 			pieceColor1 = new Color32(255, 53, 55, 150);
 			pieceColor2 = new Color32(68, 68, 255, 150);
-		} else if (Config.COLOR_SCHEME == 1) {
+		} else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_BLACKWHITE) {
 			cellColor1 = Color.white;
 			cellColor2 = Color.black;
 
 			pieceColor1 = new Color32(220, 220, 220, 150);
 			pieceColor2 = new Color32(0, 0, 0, 150);
-		} else if (Config.COLOR_SCHEME == 2) {
+		} else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_GOLDSILVER) {
 			cellColor1 = new Color32(255, 226, 66, 255);
 			cellColor2 = new Color32(200, 200, 200, 255);
 
 			pieceColor1 = new Color32(255, 226, 66, 150);
 			pieceColor2 = new Color32(200, 200, 200, 150);
-		} else if (Config.COLOR_SCHEME == 3) {
+		} else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_WOOD) {
 			cellColor1 = new Color32(114, 62, 37, 255);
 			cellColor2 = new Color32(216, 143, 63, 255);
 
 			pieceColor1 = new Color32(114, 62, 37, 150);
 			pieceColor2 = new Color32(216, 143, 63, 150);
-		} else if (Config.COLOR_SCHEME == 4) {
+		} else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_GLOW) {
 			
 		}
 	}

@@ -178,15 +178,15 @@ public class MainMenuController : MonoBehaviour
 		btnBlackAndWhite.GetComponent<RawImage>().color = new Color32(255, 255, 255, 255);
 		btnGoldAndSilver.GetComponent<RawImage>().color = new Color32(255, 255, 255, 255);
 
-		if (Config.COLOR_SCHEME == 0)
+		if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_REDBLUE)
 		{
 			btnRedAndBlue.GetComponent<RawImage>().color = new Color32(255, 255, 255, 100);
 		}
-		else if (Config.COLOR_SCHEME == 1)
+		else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_BLACKWHITE)
 		{
 			btnBlackAndWhite.GetComponent<RawImage>().color = new Color32(255, 255, 255, 100);
 		}
-		else if (Config.COLOR_SCHEME == 2)
+		else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_GOLDSILVER)
 		{
 			btnGoldAndSilver.GetComponent<RawImage>().color = new Color32(255, 255, 255, 100);
 		}
@@ -346,7 +346,7 @@ public class MainMenuController : MonoBehaviour
 	{
 		if (value)
 		{
-			Config.COLOR_SCHEME = 0;
+			Config.COLOR_SCHEME = Config.COLOR_SCHEME_REDBLUE;
 			UpdateColorScheme();
 		}
 	
@@ -357,7 +357,7 @@ public class MainMenuController : MonoBehaviour
 	{
 		if (value)
 		{
-			Config.COLOR_SCHEME = 1;
+			Config.COLOR_SCHEME = Config.COLOR_SCHEME_BLACKWHITE;
 			UpdateColorScheme();
 		}
 	}
@@ -366,7 +366,7 @@ public class MainMenuController : MonoBehaviour
 	{
 		if (value)
 		{
-			Config.COLOR_SCHEME = 2;
+			Config.COLOR_SCHEME = Config.COLOR_SCHEME_GOLDSILVER;
 			UpdateColorScheme();
 		}
 	
@@ -381,7 +381,7 @@ public class MainMenuController : MonoBehaviour
 	{
 		if (value)
 		{
-			Config.COLOR_SCHEME = 3;
+			Config.COLOR_SCHEME = Config.COLOR_SCHEME_WOOD;
 			UpdateColorScheme();
 		}
 		
@@ -392,7 +392,7 @@ public class MainMenuController : MonoBehaviour
 	{
 		if (value)
 		{
-			Config.COLOR_SCHEME = 4;
+			Config.COLOR_SCHEME = Config.COLOR_SCHEME_GLOW;
 			UpdateColorScheme();
 		}
 	
@@ -405,7 +405,7 @@ public class MainMenuController : MonoBehaviour
 	/// </summary>
 	public void RedAndBlueSchemeClick()
 	{
-		Config.COLOR_SCHEME = 0;
+		Config.COLOR_SCHEME = Config.COLOR_SCHEME_REDBLUE;
 		UpdateColorScheme();
 		btnRedAndBlue.enabled = false;
 		btnBlackAndWhite.enabled = true;
@@ -418,7 +418,7 @@ public class MainMenuController : MonoBehaviour
 
 	public void BlackAndWhiteSchemeClick()
 	{
-		Config.COLOR_SCHEME = 1;
+		Config.COLOR_SCHEME = Config.COLOR_SCHEME_BLACKWHITE;
 		UpdateColorScheme();
 		btnRedAndBlue.enabled = true;
 		btnBlackAndWhite.enabled = false;
@@ -431,7 +431,7 @@ public class MainMenuController : MonoBehaviour
 
 	public void GoldAndSilverSchemeClick()
 	{
-		Config.COLOR_SCHEME = 2;
+		Config.COLOR_SCHEME = Config.COLOR_SCHEME_GOLDSILVER;
 		UpdateColorScheme();
 		btnRedAndBlue.enabled = true;
 		btnBlackAndWhite.enabled = true;

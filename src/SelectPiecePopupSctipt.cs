@@ -44,11 +44,11 @@ public class SelectPiecePopupSctipt : MonoBehaviour {
 	void Start () {
 		int piece_image_offset = 0;
 
-		if (Config.COLOR_SCHEME == 0) {
+		if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_REDBLUE) {
 			piece_image_offset = 0;
-		} else if(Config.COLOR_SCHEME == 1) {
+		} else if(Config.COLOR_SCHEME == Config.COLOR_SCHEME_BLACKWHITE) {
 			piece_image_offset = 2;
-		} else if(Config.COLOR_SCHEME == 2) {
+		} else if(Config.COLOR_SCHEME == Config.COLOR_SCHEME_GOLDSILVER) {
 			piece_image_offset = 4;
 		}
 

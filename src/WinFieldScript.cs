@@ -11,15 +11,15 @@ public class WinFieldScript : MonoBehaviour
 
 	private void Start()
 	{
-		if (Config.COLOR_SCHEME == 0)
+		if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_REDBLUE)
 		{
 			SetColor(Color.blue, Color.red);
 		}
-		else if (Config.COLOR_SCHEME == 1)
+		else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_BLACKWHITE)
 		{
 			SetColor(Color.black, Color.white);
 		}
-		else if (Config.COLOR_SCHEME == 2)
+		else if (Config.COLOR_SCHEME == Config.COLOR_SCHEME_GOLDSILVER)
 		{
 			SetColor(Color.grey, Color.yellow);
 		}
