@@ -1441,12 +1441,12 @@ public class BoardScript : Photon.MonoBehaviour {
 		}
 
 		//add probability for EASY or MEDIUM difficulty
-		if (Config.AI_DIFFICULTY == 0 || Config.AI_DIFFICULTY == 1) {
+		if (Config.AI_DIFFICULTY == Config.AI_LOW || Config.AI_DIFFICULTY == Config.AI_MEDIUM) {
 			probability = UnityEngine.Random.Range(1,99);
 			float probabilitySucceed = 0;
 			switch (Config.AI_DIFFICULTY) {
-				case 0: probabilitySucceed = 100; break;
-				case 1: probabilitySucceed = 45; break;
+				case Config.AI_LOW: probabilitySucceed = 100; break;
+				case Config.AI_MEDIUM: probabilitySucceed = 45; break;
 			}
 			if (probability <= probabilitySucceed) {
 				Debug.LogError("EASY TYPE MOVE MADE. value =" + probability);

@@ -281,7 +281,7 @@ public class MainMenuController : MonoBehaviour
 
 	public void StartEasyGame()
 	{
-		Config.AI_DIFFICULTY = 0;
+		Config.AI_DIFFICULTY = Config.AI_LOW;
 
 		if (GameDataScript.Instance().HasSavedGame(EASY_GAME))
 		{
@@ -300,7 +300,7 @@ public class MainMenuController : MonoBehaviour
 
 	public void StartExpertGame()
 	{
-		Config.AI_DIFFICULTY = 1;
+		Config.AI_DIFFICULTY = Config.AI_MEDIUM;
 
 		if (GameDataScript.Instance().HasSavedGame(EXPERT_GAME))
 		{
@@ -317,7 +317,7 @@ public class MainMenuController : MonoBehaviour
 
 	public void StartMasterGame()
 	{
-		Config.AI_DIFFICULTY = 2;
+		Config.AI_DIFFICULTY = Config.AI_HIGH;
 
 		if (GameDataScript.Instance().HasSavedGame(MASTER_GAME))
 		{
