@@ -165,14 +165,14 @@ public class BoardScript : Photon.MonoBehaviour {
         }
 
 
-		Cells = new CellScript[7][];
+		Cells = new CellScript[GRID_WIDTH][];
 		for (int i = 0; i < GRID_WIDTH; i++) {
-			Cells[i] = new CellScript[9];
+			Cells[i] = new CellScript[GRID_HEIGHT];
 		}
 
-		Pieces = new PieceScript[7][];
+		Pieces = new PieceScript[GRID_WIDTH][];
 		for (int i = 0; i < GRID_WIDTH; i++) {
-			Pieces[i] = new PieceScript[9];
+			Pieces[i] = new PieceScript[GRID_HEIGHT];
 		}
 
 		Debug.Log("COLOR_SCHEME = "+Config.COLOR_SCHEME);
@@ -332,23 +332,23 @@ public class BoardScript : Photon.MonoBehaviour {
 
 		// First column of red player cells is win cell.
 		Cells[2][0].isWinCell = true;
-		Cells[2][0].winType = 0;
+		Cells[2][0].winType = PieceScript.TYPE_ROCK;
 		// Middle column of red player cells is win cell.
 		Cells[3][0].isWinCell = true;
-		Cells[3][0].winType = 1;
+		Cells[3][0].winType = PieceScript.TYPE_SCISSORS;
 		// Last column of red player cells is win cell.
 		Cells[4][0].isWinCell = true;
-		Cells[4][0].winType = 2;
+		Cells[4][0].winType = PieceScript.TYPE_PAPER;
 
 		// First column of blue player cells is win cell.
 		Cells[2][8].isWinCell = true;
-		Cells[2][8].winType = 2;
+		Cells[2][8].winType = PieceScript.TYPE_PAPER;
 		// Middle column of blue player cells is win cell.
 		Cells[3][8].isWinCell = true;
-		Cells[3][8].winType = 1;
+		Cells[3][8].winType = PieceScript.TYPE_SCISSORS;
 		// Last column of blue player cells is win cell.
 		Cells[4][8].isWinCell = true;
-		Cells[4][8].winType = 0;
+		Cells[4][8].winType = PieceScript.TYPE_ROCK;
         
         // Colorize win cells.
 		Cells[2][0].gameObject.renderer.material.color = cellColor1;
@@ -726,15 +726,15 @@ public class BoardScript : Photon.MonoBehaviour {
 
 							if (script.position.x == 0) {
 								// Move select popup to right
-								selectPiecePopupSctipt.SetAppearance(1);
+								selectPiecePopupSctipt.SetAppearance(SelectPiecePopupSctipt.LAYOUT_LEFT);
 							} else if (script.position.x == GRID_WIDTH-1) {
 								// Move select popup to left
-								selectPiecePopupSctipt.SetAppearance(2);
+								selectPiecePopupSctipt.SetAppearance(SelectPiecePopupSctipt.LAYOUT_RIGHT);
 							} else if (script.position.y == 0) {
 								// Move select popup to top
-								selectPiecePopupSctipt.SetAppearance(3);
+								selectPiecePopupSctipt.SetAppearance(SelectPiecePopupSctipt.LAYOUT_BOTTOM);
 							} else {
-								selectPiecePopupSctipt.SetAppearance(0);
+								selectPiecePopupSctipt.SetAppearance(SelectPiecePopupSctipt.LAYOUT_NORMAL);
 							}
 
 							selectPiecePopupSctipt.callback = OnSelectPieceTypeCollback;
@@ -1420,9 +1420,9 @@ public class BoardScript : Photon.MonoBehaviour {
 			for (int i = 0; i < pieces.Count; i++) {
 				if (
 						movesList [i].Count < 1 || (
-							pieces [i].Type == 0 && pieces [i].position == startPositions[0] || 
-							pieces [i].Type == 1 && pieces [i].position == startPositions[1] ||
-							pieces [i].Type == 2 && pieces [i].position == startPositions[2]
+							pieces [i].Type == PieceScript.TYPE_ROCK && pieces [i].position == startPositions[0] || 
+							pieces [i].Type == PieceScript.TYPE_SCISSORS && pieces [i].position == startPositions[1] ||
+							pieces [i].Type == PieceScript.TYPE_PAPER && pieces [i].position == startPositions[2]
 						) &&
 						pieces.Count > 1
 						) {

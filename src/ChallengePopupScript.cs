@@ -65,15 +65,15 @@ public class ChallengePopupScript : MonoBehaviour
 
     private bool LeftBeats(int left, int right)
     {
-        if ((left == 0) && (right == 2))
+        if ((left == PieceScript.TYPE_ROCK) && (right == PieceScript.TYPE_PAPER))
         {
             return false;
         }
-        else if ((left == 1) && (right == 0))
+        else if ((left == PieceScript.TYPE_SCISSORS) && (right == PieceScript.TYPE_ROCK))
         {
             return false;
         }
-        else if ((left == 2) && (right == 1))
+        else if ((left == PieceScript.TYPE_PAPER) && (right == PieceScript.TYPE_SCISSORS))
         {
             return false;
         }
@@ -101,7 +101,7 @@ public class ChallengePopupScript : MonoBehaviour
             whoLost = _isMyMove ? "1" : "2";
         }
 
-        string typeSprite = lostType == 0 ? "r" : (lostType == 1 ? "s" : "p");
+        string typeSprite = lostType == PieceScript.TYPE_ROCK ? "r" : (lostType == PieceScript.TYPE_SCISSORS ? "s" : "p");
         string spriteName = typeSprite + "_" + (Config.COLOR_SCHEME + 1) + "_" + whoLost + "_broken";
         Debug.Log("~~~ spriteName = " + spriteName + " ~~~");
         lostImage.sprite = Resources.Load<Sprite>("Sprites/" + PreloaderScript.EXTRA_FILE_PATH + "popups/challenge/" + spriteName);

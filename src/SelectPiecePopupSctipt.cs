@@ -71,9 +71,9 @@ public class SelectPiecePopupSctipt : MonoBehaviour {
 		if(textFieldsByType == null) {
 			textFieldsByType = new Text[3];
 
-			textFieldsByType[0] = rockLeft;
-			textFieldsByType[1] = scissorsLeft;
-			textFieldsByType[2] = paperLeft;
+			textFieldsByType[PieceScript.TYPE_ROCK] = rockLeft;
+			textFieldsByType[PieceScript.TYPE_SCISSORS] = scissorsLeft;
+			textFieldsByType[PieceScript.TYPE_PAPER] = paperLeft;
 		}
 		
 		typesLeft = new int[]{5, 5, 5};
