@@ -1452,7 +1452,7 @@ public class BoardScript : Photon.MonoBehaviour {
 				Debug.LogError("EASY TYPE MOVE MADE. value =" + probability);
 				//EASY
 				moveNum = UnityEngine.Random.Range(0, pieces.Count);
-				selectedPieceScript = (PieceScript)pieces [moveNum];
+				selectedPieceScript = pieces [moveNum];
 				posToMove = movesList [moveNum] [UnityEngine.Random.Range (0, movesList [moveNum].Count)];
 				enemyAttacked = true;
 			}
@@ -1463,7 +1463,7 @@ public class BoardScript : Photon.MonoBehaviour {
 			if (numberOfMovesWithSamePiece >= 4) {
 				if (attackAttempt > 1) {
 					moveNum = UnityEngine.Random.Range(0, pieces.Count);
-					selectedPieceScript = (PieceScript)pieces [moveNum];
+					selectedPieceScript = pieces [moveNum];
 					posToMove = movesList [moveNum] [UnityEngine.Random.Range (0, movesList [moveNum].Count)];
 					enemyAttacked = true;
 					numberOfMovesWithSamePiece = 1;

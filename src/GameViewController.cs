@@ -138,16 +138,15 @@ public class GameViewController : MonoBehaviour
 
     public void TakeScreenshot(string additionalName = "")
     {
-        string sometext;
         string nonEditorAddition = Application.dataPath + "/";
         
         var array = Application.dataPath.Split('/');
 
-        sometext = array[array.Length - 2];
+        string parentFolderName = array[array.Length - 2];
 
-        Debug.LogError(sometext);
+        Debug.LogError(parentFolderName);
 
-        screenshotFileName = nonEditorAddition + additionalName + "_" + (sometext + System.DateTime.Now.ToString()).Replace("/", "_").Replace(":", "_").Replace(" ", "_") + ".png";
+        screenshotFileName = nonEditorAddition + additionalName + "_" + (parentFolderName + System.DateTime.Now.ToString()).Replace("/", "_").Replace(":", "_").Replace(" ", "_") + ".png";
         Debug.Log("Screenshot was made. File name:" + screenshotFileName);
         Application.CaptureScreenshot(screenshotFileName);
     }
@@ -174,7 +173,6 @@ public class GameViewController : MonoBehaviour
             string additionalName = makePortrait ? deviceModelName + "_portrait" : deviceModelName;
 
             madeScreenshots = i - 2;
-            float progressmade = (1f / totalFiles) * madeScreenshots;
 
             needToDrawGUI = true;
 
@@ -206,7 +204,6 @@ public class GameViewController : MonoBehaviour
             string additionalName = makePortrait ? deviceModelName + "_portrait" : deviceModelName;
 
             madeScreenshots = (deviceModelOptions.Length - 4) + i;
-            float progressmade = (1f / totalFiles) * madeScreenshots;
 
             needToDrawGUI = true;
 
