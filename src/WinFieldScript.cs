@@ -29,12 +29,12 @@ public class WinFieldScript : MonoBehaviour
 	{
 		foreach (GameObject obj in playerOneSigns)
 		{
-			obj.gameObject.GetComponent<Renderer>().material.color = color1;
+			obj.GetComponent<Renderer>().material.color = color1;
 		}
 
 		foreach (GameObject obj in playerTwoSigns)
 		{
-			obj.gameObject.GetComponent<Renderer>().material.color = color2;
+			obj.GetComponent<Renderer>().material.color = color2;
 		}
 	}
 }
