@@ -14,7 +14,7 @@ public class GameAudioPlayerScript : MonoBehaviour
     public AudioClip pieceMoveSound;
     public AudioClip piecePlaceSound;
 
-    public static int SOUND_SELECT_PIECE;
+    public static int SOUND_SELECT_PIECE = 0;
     public static int SOUND_POPUP_WIN = 1;
     public static int SOUND_POPUP_LOSE = 2;
     public static int SOUND_PIECE_WIN = 3;

@@ -9,7 +9,7 @@ public class MainMenuAudioPlayerScript : MonoBehaviour
     public AudioClip buttonClickSound;
     public AudioClip popupCloseSound;
 
-    public static int SOUND_BUTTON_CLICK;
+    public static int SOUND_BUTTON_CLICK = 0;
     public static int SOUND_POPUP_CLOSE = 1;
 
     void Awake()
