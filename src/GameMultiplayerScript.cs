@@ -134,7 +134,7 @@ public class GameMultiplayerScript : Photon.MonoBehaviour {
 				Debug.LogError("OpponentIsReady received malformed data");
 				return;
 			}
-			pieces_data.SetValue(piece, i);
+			pieces_data[i] = piece;
 		}
 
 		SendDataRecievedMessage();
